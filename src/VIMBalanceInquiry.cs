@@ -1,9 +1,5 @@
 using Verifone.Vim.Api;
-using Verifone.Vim.Api.Builders;
 using Verifone.Vim.Api.Common;
-using Verifone.Vim.Api.Common.ECRInfo;
-using Verifone.Vim.Api.Common.EReceipt;
-using Verifone.Vim.Api.Common.Payment;
 using Verifone.Vim.Api.DeviceRequests.Display;
 using Verifone.Vim.Api.DeviceRequests.Input;
 using Verifone.Vim.Api.DeviceRequests.Print;

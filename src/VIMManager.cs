@@ -73,7 +73,7 @@ namespace VimNetWork
 
         //--------------COMMON FUNCTIONS-----------------------
 
-        public void BeginOperation(bool cancelable = true)
+        public void BeginOperation(bool dontCancelOnTimeout = true)
         {
             if (CurrentOperation != null)
             {
@@ -82,7 +82,7 @@ namespace VimNetWork
             // clear output window
             parentForm.ClearOutput();
             _operationCompletionSource = new TaskCompletionSource<bool>();
-            CurrentOperation = new TerminalOperation { Cancelable = cancelable };
+            CurrentOperation = new TerminalOperation { Cancelable = dontCancelOnTimeout };
         }
 
         public void FinishOperation(string CMDTXT, string CMDDATA)

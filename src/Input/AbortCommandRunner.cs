@@ -1,5 +1,4 @@
 using System;
-using VimNetWork.Input;
 using VimNetWork;
 
 namespace VIMNetWork.Input

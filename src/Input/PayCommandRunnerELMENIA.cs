@@ -1,14 +1,11 @@
 using System;
 using System.Collections.Generic;
-using Verifone.Vim.Api.Common.PosInfo;
 using VimNetWork;
 using System.Globalization;
 using VIMNetWork;
 using VimNetWork.Output;
 using System.Windows.Forms;
 using Verifone.Vim.Api.Common;
-using Verifone.Vim.Api.Common.Payment;
-using Verifone.Vim.Api.Common.Resources;
 
 namespace VIMNetWork.Input
 {
