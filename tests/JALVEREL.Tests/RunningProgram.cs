@@ -1,0 +1,144 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using Newtonsoft.Json;
+using Verifone.Vim.Api;
+using VimNetWork;
+using VIMNetWork.Input;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace JALVEREL.Tests
+{
+    /// <summary>One STA thread with a message loop, on which every form of the test run lives.</summary>
+    static class UiThread
+    {
+        static readonly Control Marshal;
+
+        static UiThread()
+        {
+            var ready = new ManualResetEventSlim();
+            Control marshal = null;
+            var thread = new Thread(() =>
+            {
+                marshal = new Control();
+                marshal.CreateControl();
+                _ = marshal.Handle;
+                ready.Set();
+                Application.Run();
+            }) { IsBackground = true };
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            ready.Wait();
+            Marshal = marshal;
+        }
+
+        public static T Run<T>(Func<T> work) => (T)Marshal.Invoke(work);
+    }
+
+    /// <summary>
+    /// The program behind its CVR licence check: the real form and its VIMManager, initialised
+    /// against the stand-in terminal, and the real FolderWatcher started as _vim_TerminalReady does
+    /// after the check. The settings are the shipped JALVEREL.json, with folders in a fresh current
+    /// folder.
+    /// </summary>
+    sealed class RunningProgram : IDisposable
+    {
+        public static readonly Encoding Ansi = Encoding.GetEncoding(1252);
+        static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
+        public readonly string Dir = Path.Combine(Path.GetTempPath(), "jalverel-" + Guid.NewGuid().ToString("N"));
+        public readonly DDBVIM_Main_Form Form;
+        public readonly VIMManager Manager;
+        public FolderWatcher Watcher;
+
+        public RunningProgram(Action<VIMConfiguration> adjust = null)
+        {
+            Directory.CreateDirectory(Dir);
+            Environment.CurrentDirectory = Dir;
+            var settings = JsonConvert.DeserializeObject<VIMConfiguration>(File.ReadAllText(Path.Combine(Bin, "JALVEREL.json")));
+            adjust?.Invoke(settings);
+            GlobalVariable.Configuration = settings;
+            GlobalVariable.ParseErrorCodes(File.ReadAllLines(Path.Combine(Bin, "OBRAREL2VIM_Koder.txt")));
+            GlobalVariable.AdminMode = true;
+            typeof(DDBVIM_Main_Form).Assembly.GetType("VimNetWork.Program")
+                .GetMethod("CreateFolders", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+            StandInTerminal.CardBalance = 10000m;
+            StandInTerminal.CardNeedsSignature = false;
+            StandInTerminal.CardDelayMilliseconds = 300;
+
+            Form = UiThread.Run(() =>
+            {
+                var form = new DDBVIM_Main_Form();
+                _ = form.Handle;
+                return form;
+            });
+            Manager = (VIMManager)typeof(DDBVIM_Main_Form).GetField("_vim", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Form);
+            var ready = new ManualResetEventSlim();
+            Manager.TerminalReady += (sender, e) =>
+            {
+                Watcher = new FolderWatcher(Form, Manager);
+                Watcher.StartWatching(settings.From_pos_map);
+                ready.Set();
+            };
+            Manager.InitialiseVim();
+            Assert.True(ready.Wait(10000), "terminal not ready");
+            if (settings.Auto_Login == "J")
+                AwaitStatus("LOGIN");
+        }
+
+        public VIMConfiguration Settings => GlobalVariable.Configuration;
+
+        public string Status => Read(Settings.To_pos_map, Settings.To_pos_file_status);
+        public string Receipt => Read(Settings.To_pos_map, Settings.To_pos_file_us);
+        public string Report => Read(Settings.To_pos_map, Settings.To_pos_file_ms);
+        public string Info => Read(Settings.To_pos_map_info, "D2V_Info.TXT") ?? "";
+
+        /// <summary>Writes one command line where the till writes it, after removing the till's last answer.</summary>
+        public void Send(string line)
+        {
+            foreach (var name in new[] { Settings.To_pos_file_status, Settings.To_pos_file_us, Settings.To_pos_file_ms })
+                File.Delete(Path.Combine(Settings.To_pos_map, name));
+            Thread.Sleep(150);
+            File.WriteAllText(Path.Combine(Settings.From_pos_map, Settings.From_pos_file), line + "\r\n", Ansi);
+        }
+
+        public string AwaitStatus(params string[] words) => Await(() => Status, s => words.Contains(s), "status " + string.Join("/", words));
+
+        public void AwaitInfo(string text) => Await(() => Info, s => s.Contains(text), "info " + text);
+
+        public T Await<T>(Func<T> read, Func<T, bool> done, string what)
+        {
+            var value = read();
+            for (var i = 0; i < 300 && !done(value); i++)
+            {
+                Thread.Sleep(50);
+                value = read();
+            }
+            Assert.True(done(value), "waited for " + what + ", got " + value + "\ninfo:\n" + Info);
+            return value;
+        }
+
+        public static string Read(string folder, string name)
+        {
+            var path = Path.Combine(folder, name);
+            for (var attempt = 0; ; attempt++)
+            {
+                try { return File.Exists(path) ? File.ReadAllText(path, Ansi) : null; }
+                catch (IOException) when (attempt < 5) { Thread.Sleep(50); }
+            }
+        }
+
+        public void Dispose()
+        {
+            Manager.Close();
+            UiThread.Run(() => { Form.Dispose(); return 0; });
+            Environment.CurrentDirectory = Bin;
+            try { Directory.Delete(Dir, true); } catch (IOException) { }
+        }
+    }
+}
