@@ -71,10 +71,13 @@ namespace JALVEREL.Tests
             StandInTerminal.CardNeedsSignature = false;
             StandInTerminal.CardDelayMilliseconds = 300;
 
+            // The form is shown as the program shows it, but its Load handler, which initialises the
+            // VIM and runs the licence check, is replaced by the steps below.
             Form = UiThread.Run(() =>
             {
                 var form = new DDBVIM_Main_Form();
-                _ = form.Handle;
+                form.Load -= (EventHandler)Delegate.CreateDelegate(typeof(EventHandler), form, "DDBVIM_Main_Form_Load");
+                form.Show();
                 return form;
             });
             Manager = (VIMManager)typeof(DDBVIM_Main_Form).GetField("_vim", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Form);
@@ -96,7 +99,7 @@ namespace JALVEREL.Tests
         public string Status => Read(Settings.To_pos_map, Settings.To_pos_file_status);
         public string Receipt => Read(Settings.To_pos_map, Settings.To_pos_file_us);
         public string Report => Read(Settings.To_pos_map, Settings.To_pos_file_ms);
-        public string Info => Read(Settings.To_pos_map_info, "D2V_Info.TXT") ?? "";
+        public string Info => Read(Settings.To_pos_map_info, "D2V_Info.TXT", Encoding.UTF8) ?? "";
 
         /// <summary>Writes one command line where the till writes it, after removing the till's last answer.</summary>
         public void Send(string line)
@@ -123,12 +126,12 @@ namespace JALVEREL.Tests
             return value;
         }
 
-        public static string Read(string folder, string name)
+        public static string Read(string folder, string name, Encoding encoding = null)
         {
             var path = Path.Combine(folder, name);
             for (var attempt = 0; ; attempt++)
             {
-                try { return File.Exists(path) ? File.ReadAllText(path, Ansi) : null; }
+                try { return File.Exists(path) ? File.ReadAllText(path, encoding ?? Ansi) : null; }
                 catch (IOException) when (attempt < 5) { Thread.Sleep(50); }
             }
         }
