@@ -359,6 +359,8 @@ namespace VimNetWork
         }
         private void notifyIcon1_MouseDoubleClick(object sender, MouseEventArgs e)
         {
+            // The tray hid the window (Visible = false); a window state alone does not show it again.
+            Show();
             WindowState = WindowState = FormWindowState.Normal;
             if (WindowState == FormWindowState.Normal)
             {
