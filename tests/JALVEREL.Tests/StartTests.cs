@@ -39,6 +39,8 @@ namespace JALVEREL.Tests
             {
                 if (!first.HasExited)
                     first.Kill();
+                first.WaitForExit(5000);
+                Directory.Delete(dir, true);
             }
         }
 

@@ -129,6 +129,12 @@ namespace JALVEREL.Tests
                 program.Send("CMD_BETAL;10,00;E-6");
                 program.AwaitStatus("TRANSAKTION_GENNEMFØRT");
                 Assert.DoesNotContain("Dankort handling", program.Info);
+
+                StandInTerminal.CardDelayMilliseconds = 10000;
+                program.Send("CMD_BETAL;10,00;E-7");
+                program.AwaitInfo("E-7 - Terminal  Indsæt eller tap kort");
+                StandInTerminal.RaiseEvent(StandInEvent.RequestTimeout);
+                program.AwaitInfo("CMD_BETAL;10,00;E-7 - Timeout.");
             }
         }
 
