@@ -106,6 +106,9 @@ namespace JALVEREL.Tests
         {
             foreach (var name in new[] { Settings.To_pos_file_status, Settings.To_pos_file_us, Settings.To_pos_file_ms })
                 File.Delete(Path.Combine(Settings.To_pos_map, name));
+            // The till makes the file anew: under Mono the two change events of an overwrite can
+            // arrive on two threads at once and both pass the watcher's 100 ms rule.
+            File.Delete(Path.Combine(Settings.From_pos_map, Settings.From_pos_file));
             Thread.Sleep(150);
             File.WriteAllText(Path.Combine(Settings.From_pos_map, Settings.From_pos_file), line + "\r\n", Ansi);
         }
@@ -128,17 +131,33 @@ namespace JALVEREL.Tests
 
         public static string Read(string folder, string name, Encoding encoding = null)
         {
-            var path = Path.Combine(folder, name);
-            for (var attempt = 0; ; attempt++)
+            // Full sharing: Mono enforces share modes, and a poll holding the file would make the
+            // program's own write of a status line fail, which SetStatus silently drops.
+            try
             {
-                try { return File.Exists(path) ? File.ReadAllText(path, encoding ?? Ansi) : null; }
-                catch (IOException) when (attempt < 5) { Thread.Sleep(50); }
+                using (var stream = new FileStream(Path.Combine(folder, name), FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
+                using (var reader = new StreamReader(stream, encoding ?? Ansi))
+                    return reader.ReadToEnd();
             }
+            catch (FileNotFoundException) { return null; }
         }
 
         public void Dispose()
         {
             Manager.Close();
+            // Answers that come after the test (a cancelled request, an operation's last files)
+            // land in this folder before the next program takes the current folder.
+            string Files()
+            {
+                try { return string.Join("|", new DirectoryInfo(Dir).GetFiles("*", SearchOption.AllDirectories).Select(f => f.FullName + f.Length + f.LastWriteTimeUtc.Ticks)); }
+                catch (IOException) { return Guid.NewGuid().ToString(); }
+            }
+            string before = null, now = Files();
+            for (var i = 0; i < 30 && now != before; i++)
+            {
+                Thread.Sleep(300);
+                (before, now) = (now, Files());
+            }
             UiThread.Run(() => { Form.Dispose(); return 0; });
             Environment.CurrentDirectory = Bin;
             try { Directory.Delete(Dir, true); } catch (IOException) { }

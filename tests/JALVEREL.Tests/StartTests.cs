@@ -79,7 +79,8 @@ namespace JALVEREL.Tests
             using (var program = new RunningProgram(s => s.Dan_InfoFil_LbNr = "J"))
             {
                 var info = Path.Combine(program.Dir, program.Settings.To_pos_map_info);
-                Assert.Contains(Directory.GetFiles(info, "D2V_Info_*.TXT"), f => File.ReadAllText(f) == "CMD_LOGIN - Logget ind i terminal 400123456");
+                // Files are named to the millisecond, so of two statuses in one millisecond only the later stays.
+                Assert.Contains(Directory.GetFiles(info, "D2V_Info_*.TXT"), f => File.ReadAllText(f).StartsWith("CMD_LOGIN - "));
                 Assert.False(File.Exists(Path.Combine(info, "D2V_Info.TXT")));
                 Assert.Contains("  -  CMD_LOGIN  -  Logget ind i terminal 400123456", File.ReadAllText(Path.Combine(info, "D2V_Log.TXT")));
             }

@@ -37,7 +37,7 @@ namespace JALVEREL.Tests
                 program.Await(() => UiThread.Run(() => program.Form.IsDisposed), closed => closed, "closed form");
                 program.AwaitInfo("Program afslutter");
                 var log = Directory.GetFiles(Path.Combine(program.Dir, program.Settings.vim_Log_arkiv_map))[0];
-                program.Await(() => File.ReadAllText(log), text => text.Contains("UnInitialise"), "VIM closed");
+                program.Await(() => RunningProgram.Read(Path.GetDirectoryName(log), Path.GetFileName(log)), text => text.Contains("UnInitialise"), "VIM closed");
             }
         }
 
