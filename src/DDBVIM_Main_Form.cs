@@ -200,6 +200,9 @@ namespace VimNetWork
         }
         private void DDBVIM_Main_Form_Load(object sender, EventArgs e)
         {
+            // Mono raises Load again each time ShowInTaskbar changes (the handle is made anew); the
+            // start runs once, as on Windows.
+            Load -= DDBVIM_Main_Form_Load;
             SetStatus("Initialiserer...");
             // Subscribe before initialising so a TerminalReady raised during initialisation is not
             // missed.

@@ -103,8 +103,8 @@ namespace VimNetWork
 
             if (CMDDATA != null && CMDDATA.IndexOf("INPUT_TYPE") > -1)
             {
-                if (CMDDATA.IndexOf("Confirmation") > -1) {parentForm.SetStatus("Venter på Signatur OK Ja/Nej");}
-                if (CMDDATA.IndexOf("Text") > -1) {parentForm.SetStatus("Venter på Offline kode");}
+                if (CMDDATA.IndexOf("ContinueCancel") > -1) {parentForm.SetStatus("Venter på Signatur OK Ja/Nej");}
+                if (CMDDATA.IndexOf("ApprovalAccepted") > -1) {parentForm.SetStatus("Venter på Offline kode");}
             }
             else
             {

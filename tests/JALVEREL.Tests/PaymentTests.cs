@@ -58,6 +58,7 @@ namespace JALVEREL.Tests
                 program.Send("CMD_BETAL;50,00;ECR-2;OFFLINE");
                 program.AwaitStatus("TRANSAKTION_INPUT");
                 Assert.Equal("ApprovalAccepted", Field(program.Report, "INPUT_TYPE"));
+                program.AwaitInfo("Venter på Offline kode");
 
                 program.Send("CMD_OFFLINE_KODE;");
                 program.AwaitInfo("Ugyldig kommando. Input må ikke være tom.");
@@ -78,6 +79,7 @@ namespace JALVEREL.Tests
                 program.Send("CMD_BETAL;80,00;ECR-3");
                 program.AwaitStatus("TRANSAKTION_INPUT");
                 Assert.Equal("ContinueCancel", Field(program.Report, "INPUT_TYPE"));
+                program.AwaitInfo("Venter på Signatur OK Ja/Nej");
                 Assert.Contains("Underskrift:", program.Receipt);
                 program.Send("CMD_SIGNATUR_OK");
                 program.AwaitStatus("TRANSAKTION_GENNEMFØRT");

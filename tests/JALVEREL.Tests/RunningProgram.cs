@@ -45,7 +45,8 @@ namespace JALVEREL.Tests
     /// The program behind its CVR licence check: the real form and its VIMManager, initialised
     /// against the stand-in terminal, and the real FolderWatcher started as _vim_TerminalReady does
     /// after the check. The settings are the shipped JALVEREL.json, with folders in a fresh current
-    /// folder.
+    /// folder. With ownLoad the form's own Load initialises the VIM, and a later Load handler takes
+    /// the licence check's handler off TerminalReady, so no licence message opens in the test run.
     /// </summary>
     sealed class RunningProgram : IDisposable
     {
@@ -56,7 +57,7 @@ namespace JALVEREL.Tests
         public readonly VIMManager Manager;
         public FolderWatcher Watcher;
 
-        public RunningProgram(Action<VIMConfiguration> adjust = null)
+        public RunningProgram(Action<VIMConfiguration> adjust = null, bool ownLoad = false)
         {
             Directory.CreateDirectory(Dir);
             Environment.CurrentDirectory = Dir;
@@ -73,22 +74,30 @@ namespace JALVEREL.Tests
 
             // The form is shown as the program shows it, but its Load handler, which initialises the
             // VIM and runs the licence check, is replaced by the steps below.
-            Form = UiThread.Run(() =>
-            {
-                var form = new DDBVIM_Main_Form();
-                form.Load -= (EventHandler)Delegate.CreateDelegate(typeof(EventHandler), form, "DDBVIM_Main_Form_Load");
-                form.Show();
-                return form;
-            });
+            Form = UiThread.Run(() => new DDBVIM_Main_Form());
             Manager = (VIMManager)typeof(DDBVIM_Main_Form).GetField("_vim", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Form);
             var ready = new ManualResetEventSlim();
-            Manager.TerminalReady += (sender, e) =>
+            EventHandler<TerminalReadyEventArgs> started = (sender, e) =>
             {
                 Watcher = new FolderWatcher(Form, Manager);
                 Watcher.StartWatching(settings.From_pos_map);
                 ready.Set();
             };
-            Manager.InitialiseVim();
+            var licenceCheck = (EventHandler<TerminalReadyEventArgs>)Delegate.CreateDelegate(typeof(EventHandler<TerminalReadyEventArgs>), Form, "_vim_TerminalReady");
+            UiThread.Run(() =>
+            {
+                if (ownLoad)
+                    Form.Load += (sender, e) => { Manager.TerminalReady -= licenceCheck; Manager.TerminalReady -= started; Manager.TerminalReady += started; };
+                else
+                {
+                    Form.Load -= (EventHandler)Delegate.CreateDelegate(typeof(EventHandler), Form, "DDBVIM_Main_Form_Load");
+                    Manager.TerminalReady += started;
+                }
+                Form.Show();
+                return 0;
+            });
+            if (!ownLoad)
+                Manager.InitialiseVim();
             Assert.True(ready.Wait(10000), "terminal not ready");
             if (settings.Auto_Login == "J")
                 AwaitStatus("LOGIN");

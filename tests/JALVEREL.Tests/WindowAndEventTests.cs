@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 using Verifone.Vim.Api;
@@ -25,6 +26,23 @@ namespace JALVEREL.Tests
                     return (program.Form.Left, program.Form.Top);
                 });
                 Assert.Equal((120, 80), position);
+            }
+        }
+
+        [Fact]
+        public void WayBackFromTheTrayStartsNothingAgain()
+        {
+            using (var program = new RunningProgram(ownLoad: true))
+            {
+                GlobalVariable.FormLeft = 120;
+                // Mono raises Load again each time ShowInTaskbar changes; the tray clears it, the restore sets it.
+                UiThread.Run(() => program.Form.ShowInTaskbar = false);
+                program.Send("CMD_MAXIMIZE");
+                program.Await(() => UiThread.Run(() => program.Form.ShowInTaskbar), shown => shown, "window back in the taskbar");
+                var log = Directory.GetFiles(Path.Combine(program.Dir, program.Settings.vim_Log_arkiv_map))[0];
+                Assert.Single(Regex.Matches(RunningProgram.Read(Path.GetDirectoryName(log), Path.GetFileName(log)), " Initialise"));
+                Assert.Single(Regex.Matches(program.Info, "Initialiserer"));
+                Assert.Equal(120, GlobalVariable.FormLeft);
             }
         }
 
