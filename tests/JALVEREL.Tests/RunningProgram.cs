@@ -72,8 +72,10 @@ namespace JALVEREL.Tests
             StandInTerminal.CardNeedsSignature = false;
             StandInTerminal.CardDelayMilliseconds = 300;
 
-            // The form is shown as the program shows it, but its Load handler, which initialises the
-            // VIM and runs the licence check, is replaced by the steps below.
+            // The form is shown as the program shows it; without ownLoad its Load handler, which
+            // initialises the VIM and runs the licence check, is replaced by the steps below. With
+            // ownLoad the test's handler runs after each Load and keeps one watcher start in place
+            // of the licence check.
             Form = UiThread.Run(() => new DDBVIM_Main_Form());
             Manager = (VIMManager)typeof(DDBVIM_Main_Form).GetField("_vim", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Form);
             var ready = new ManualResetEventSlim();
