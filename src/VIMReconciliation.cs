@@ -86,7 +86,7 @@ namespace VimNetWork
                     TransactionTotalType paymentType = totalAmount.TransactionTotalType;
                     int count = totalAmount.TransactionCount;
                     decimal amounts = totalAmount.TransactionAmount;
-                    _parent.SetOutput(string.Format("{0}: {1} {2} (transaktioner: {3})", cardName, curren, amounts, count), "", "");
+                    _parent.SetOutput(string.Format("{0}: {1} {2} {3} (transaktioner: {4})", cardName, paymentType, curren, amounts, count), "", "");
                 }
             }
             // The totals go only to the form; the operation finishes with an empty result string.

@@ -10,6 +10,7 @@ namespace VimNetWork
         private Verifone.Vim.Api.IVimApi _terminalApi;
         private IMainForm _parent;
         private readonly VIMManager _manager;
+        private bool _retried;
 
         public VIMTransactionStatus(VIMManager manager, IMainForm parent)
         {
@@ -34,6 +35,7 @@ namespace VimNetWork
             if (transactionId == null) // only on new operation
             {
                 transactionId = "1";
+                _retried = false;
                 _manager.BeginOperation(true);
             }
             _parent.SetStatus("Status kontrol start...");
@@ -64,6 +66,13 @@ namespace VimNetWork
 
             _manager.CurrentOperation.WriteOutput("Status kontrol fejl:  " + additionalReason);
 
+            // One more query, with the id that the refusal names; a second refusal ends it.
+            if (_retried)
+            {
+                _manager.FailOperation("TRANS_STATUS_FEJL", "");
+                return;
+            }
+            _retried = true;
             TransactionStatus(last);
         }
 

@@ -267,8 +267,8 @@ namespace VimNetWork
                 _parent.ClearOutput();
                 _parent.SetStatus("Starter annullering..");
 
-                // Unlike the other start methods, Belob2Terminal is not set here. The report's
-                // "sent" field therefore keeps the previous transaction's amount.
+                // In øre, as in StartPayment.
+                GlobalVariable.Belob2Terminal = (int)(amount * (decimal)100.00);
                 _manager.BeginOperation(dontCancelOnTimeout: true);
 
                 _refundPassword = password;  // cashier password
@@ -505,12 +505,12 @@ namespace VimNetWork
                 }
                 else
                 {
-                    // The non-card branch also runs when PaymentInstrumentData is null, and it
-                    // then dereferences it.
+                    // The non-card branch also runs when PaymentInstrumentData is null; its fields
+                    // are then left blank.
                     generator.AddPair("VALUTAKODE", "208");
-                    generator.AddPair("TYPE", _lastSuccessfulResult.PaymentInstrumentData.AlternativePaymentData.AlternativePaymentBrand.ToString());
-                    generator.AddPair("KORTNAVN", _lastSuccessfulResult.PaymentInstrumentData.PaymentInstrumentType.ToString());
-                    generator.AddPair("KORTNUMMER", "ID: " + _lastSuccessfulResult.PaymentInstrumentData.AlternativePaymentData.ProviderTransactionId);
+                    generator.AddPair("TYPE", _lastSuccessfulResult.PaymentInstrumentData?.AlternativePaymentData?.AlternativePaymentBrand.ToString());
+                    generator.AddPair("KORTNAVN", _lastSuccessfulResult.PaymentInstrumentData?.PaymentInstrumentType.ToString());
+                    generator.AddPair("KORTNUMMER", "ID: " + _lastSuccessfulResult.PaymentInstrumentData?.AlternativePaymentData?.ProviderTransactionId);
                 }
                 generator.AddPair("TERMINALID", result.EcrId.ToString());
                 generator.AddPair("REFID", ecrTransactionId.Id.ToString());
@@ -563,9 +563,9 @@ namespace VimNetWork
                 else
                 {
                     generator.AddPair("VALUTAKODE", "208");
-                    generator.AddPair("BETTYPE", _lastSuccessfulResult.PaymentInstrumentData.AlternativePaymentData.AlternativePaymentBrand.ToString());
-                    generator.AddPair("KORTNAVN", _lastSuccessfulResult.PaymentInstrumentData.PaymentInstrumentType.ToString());
-                    generator.AddPair("KORTNUMMER", "ID: " + _lastSuccessfulResult.PaymentInstrumentData.AlternativePaymentData.ProviderTransactionId);
+                    generator.AddPair("BETTYPE", _lastSuccessfulResult.PaymentInstrumentData?.AlternativePaymentData?.AlternativePaymentBrand.ToString());
+                    generator.AddPair("KORTNAVN", _lastSuccessfulResult.PaymentInstrumentData?.PaymentInstrumentType.ToString());
+                    generator.AddPair("KORTNUMMER", "ID: " + _lastSuccessfulResult.PaymentInstrumentData?.AlternativePaymentData?.ProviderTransactionId);
                 }
                 generator.AddPair("ECRID", result.EcrId.ToString());
                 generator.AddPair("ECRTRANSIDMEM", GlobalVariable.ECRTransID.ToString());

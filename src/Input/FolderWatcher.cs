@@ -64,6 +64,7 @@ namespace VIMNetWork.Input
         {
             string line = null;
             int attempts = 0;
+            Exception readError = null;
             // Always does three delayed reads even after one succeeds, so a command costs at least
             // three times Delay_msek; the last successful read wins.
             while (attempts < 3)
@@ -75,12 +76,19 @@ namespace VIMNetWork.Input
                     GlobalVariable.ParmTransTemp = "";
                     // Only the first line of the file is used as the command.
                     line = File.ReadLines(filePath).FirstOrDefault();
-                    
+                    readError = null;
                 }
                 // This is thrown normally because the file is locked for various reasons.
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    readError = ex;
                 }
+            }
+
+            if (line == null && readError != null)
+            {
+                _parent.SetStatus("Kommandofilen kan ikke læses: " + readError.Message);
+                return;
             }
 
             if (string.IsNullOrEmpty(line))

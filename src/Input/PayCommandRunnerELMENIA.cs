@@ -45,6 +45,10 @@ namespace VIMNetWork.Input
             {
                 // Flags are matched lower-case, so "-Amount" and "-amount" are the same key.
                 var args = ParseInputCommand(commandLine);
+                if (!args.ContainsKey("-type"))
+                {
+                    return false;
+                }
 
                 // Card and offline share one path and differ only in the offline flag passed to
                 // StartPayment.

@@ -1,4 +1,5 @@
 using System.Text;
+using Newtonsoft.Json;
 
 namespace VimNetWork.Output
 {
@@ -15,7 +16,7 @@ namespace VimNetWork.Output
                 _result.AppendLine(",");
             }
             _hasData = true;
-            _result.Append("\"" + key + "\": \"" + value + "\"");
+            _result.Append("\"" + key + "\": " + JsonConvert.ToString(value));
         }
 
         public void AddPair(string key, int value)

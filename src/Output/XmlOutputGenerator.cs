@@ -12,7 +12,7 @@ namespace VimNetWork.Output
             {
                 _result.Append("<" + key + ">");
             }
-            _result.Append(value);    
+            _result.Append(value?.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;"));    
             if (!key.Equals("-"))
             {
                 _result.AppendLine("</" + key + ">");

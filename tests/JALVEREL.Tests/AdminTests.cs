@@ -23,9 +23,12 @@ namespace JALVEREL.Tests
                 program.AwaitStatus("TRANSAKTION_GENNEMFØRT");
                 program.Send("CMD_BETAL;25,50;E-2");
                 program.AwaitStatus("TRANSAKTION_GENNEMFØRT");
+                program.Send("CMD_UDBETAL;5,00;E-3;" + StandInTerminal.MerchantPassword);
+                program.AwaitStatus("TRANSAKTION_GENNEMFØRT");
                 program.Send("CMD_AFSLUTDAG");
                 program.AwaitStatus("AFSLUT_DAG_OK");
-                Assert.Contains(string.Format("Dankort: DKK {0} (transaktioner: 2)", 35.50m), WindowText(program));
+                Assert.Contains(string.Format("Dankort: Payment DKK {0} (transaktioner: 2)", 35.50m), WindowText(program));
+                Assert.Contains(string.Format("Dankort: Refund DKK {0} (transaktioner: 1)", 5.00m), WindowText(program));
             }
         }
 

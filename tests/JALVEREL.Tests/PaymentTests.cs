@@ -1,6 +1,9 @@
 using System;
 using System.Linq;
 using Verifone.Vim.Api;
+using Verifone.Vim.Api.Common;
+using Verifone.Vim.Api.Results;
+using VimNetWork;
 using Xunit;
 
 namespace JALVEREL.Tests
@@ -31,6 +34,22 @@ namespace JALVEREL.Tests
                 Assert.Contains("Beløb: DKK 125,50", program.Receipt);
                 Assert.Contains("Godkendelseskode: " + Field(report, "AUTKODE"), program.Receipt);
                 Assert.Equal(10000m - 125.50m, StandInTerminal.CardBalance);
+            }
+        }
+
+        [Fact]
+        public void ApprovalWithoutInstrumentDataIsStillReported()
+        {
+            using (var program = new RunningProgram())
+            {
+                GlobalVariable.ParmTransTemp = "";
+                foreach (var format in new[] { "ELMENIA", "TXT" })
+                {
+                    program.Settings.kvitteringFormat = format;
+                    program.Manager.BeginOperation(true);
+                    program.Manager.TransactionService.OnSuccess(new TransactionResult { TransactionType = TransactionType.Payment, AuthorizedAmount = 10m, EcrId = "E1", EcrTransactionId = new TransactionId("ECR-12", DateTime.Now) });
+                    Assert.Equal("TRANSAKTION_GENNEMFØRT", program.Status);
+                }
             }
         }
 
@@ -202,6 +221,12 @@ namespace JALVEREL.Tests
                 Assert.Contains("Status kontrol fejl:", program.Receipt);
                 Assert.Contains("Godkendelse " + approval, program.Receipt);
                 Assert.Contains("ECR transaktion ECR-11", program.Receipt);
+
+                // A terminal that keeps refusing the query ends the operation.
+                program.Send("CMD_LOGOUT");
+                program.AwaitStatus("LOGOUT");
+                program.Send("CMD_TRANS_STATUS");
+                program.AwaitStatus("TRANS_STATUS_FEJL");
             }
         }
     }

@@ -1,3 +1,5 @@
+using System.Xml.Linq;
+using Newtonsoft.Json.Linq;
 using Verifone.Vim.Api;
 using VimNetWork;
 using Xunit;
@@ -41,10 +43,15 @@ namespace JALVEREL.Tests
         {
             using (var program = new RunningProgram(s => s.kvitteringFormat = format))
             {
+                StandInTerminal.CardBrand = "Visa \"A&B\" <DK>";
                 program.Send("CMD_BETAL;25,00;E-22");
                 program.AwaitStatus("TRANSAKTION_GENNEMFØRT");
                 Assert.Contains(first, program.Report);
                 Assert.Contains(second, program.Report);
+                // The receipt, with its line breaks and the card name, reads back as it was sent.
+                var receipt = format == "JSON" ? (string)JObject.Parse(program.Report)["KVITTERING"]
+                    : XElement.Parse("<r>" + program.Report + "</r>").Element("KVITTERING").Value;
+                Assert.Contains("\nVisa \"A&B\" <DK> ", receipt);
 
                 StandInTerminal.CardBalance = 1m;
                 program.Send("CMD_BETAL;25,00;E-23");

@@ -70,6 +70,7 @@ namespace JALVEREL.Tests
                 .GetMethod("CreateFolders", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
             StandInTerminal.CardBalance = 10000m;
             StandInTerminal.CardNeedsSignature = false;
+            StandInTerminal.CardBrand = "Dankort";
             StandInTerminal.CardDelayMilliseconds = 300;
 
             // The form is shown as the program shows it; without ownLoad its Load handler, which
