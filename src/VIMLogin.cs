@@ -21,16 +21,16 @@ namespace VimNetWork
         }
 
         /// <summary>
-        /// The software version here must match the OBRAREL2VIM_VERSION reported in OnSuccess,
-        /// since both are separate literals.
+        /// The software version here is the same GlobalConstants value as the OBRAREL2VIM_VERSION
+        /// reported in OnSuccess.
         /// </summary>
         public LoginParameters CreateLoginParameters()
         {
-            LoginParameters loginParameters = new LoginParameters.Builder()
+            return new LoginParameters.Builder()
                 .EcrId(GlobalVariable.Configuration.OBRAREL_EcrID)
-                .SoftwareManufacturer("OBRAREL DATA ApS")
-                .SoftwareName("OBRAREL2VIM Integration")
-                .SoftwareVersion("1.15 #01.12")
+                .SoftwareManufacturer(GlobalConstants.OBRAREL_DATA)
+                .SoftwareName(GlobalConstants.SoftwareName)
+                .SoftwareVersion(GlobalConstants.SoftwareVersion)
                 .EcrSerial("GlobalUniqueEcrID: " + GlobalVariable.Configuration.OBRAREL_EcrIDSnr)
                 .AddEcrCapability(EcrCapabilitiesType.CARD_ENTRY_FEATURE)
                 .AddEcrCapability(EcrCapabilitiesType.EMV_DATA)
@@ -41,8 +41,6 @@ namespace VimNetWork
                 .AddEcrCapability(EcrCapabilitiesType.SAF)
                 .EcrLanguage(LanguageType.DA)
                 .Build();
-
-            return loginParameters;
         }
 
         public void Login()
@@ -88,7 +86,7 @@ namespace VimNetWork
             generator.AddPair("CMD", _manager.MostRecentCommand);
             generator.AddPair("OUTPUT", "LOGIN_OK");
             generator.AddPair("TERMINAL_SOFTWARE_VER", GlobalVariable.TerminalSoftwareVer);
-            generator.AddPair("OBRAREL2VIM_VERSION", "1.15 #01.12");
+            generator.AddPair("OBRAREL2VIM_VERSION", GlobalConstants.SoftwareVersion);
             generator.AddPair("VIM_API_VERSION", GlobalVariable.VimVersion);
             generator.AddPair("BUTIK", GlobalVariable.Configuration.Firmanavn);
             generator.AddPair("BUTIK_CVRNR", GlobalVariable.Configuration.CVR_Nummer);
