@@ -166,17 +166,15 @@ namespace VimNetWork
         /// <returns><see cref="TransactionParameters"/> object.</returns>
         private AbortParameters CreateAbortParameters()
         {
-            var abortParameters = new AbortParameters.Builder()
+            return new AbortParameters.Builder()
                 .EcrId(GlobalVariable.Configuration.OBRAREL_EcrID)
                 .Build();
-            return abortParameters;
         }
         public ResetContextParameters CreateResetContextParameters()
         {
-            var RCParameters = new ResetContextParameters.Builder()
+            return new ResetContextParameters.Builder()
                 .EcrId(GlobalVariable.Configuration.OBRAREL_EcrID)
                 .Build();
-            return RCParameters;
         }
         #endregion
 
@@ -204,7 +202,7 @@ namespace VimNetWork
             }
             // Amount in øre for the report's "sent" field. For example 123.45 becomes 12345. The
             // int cast drops any fraction below one øre, so 1.005 becomes 100.
-            GlobalVariable.Belob2Terminal = (int)(amount *(decimal)100.00);
+            GlobalVariable.Belob2Terminal = (int)(amount * 100);
             _parent.ClearOutput();
             _parent.SetStatus("Starter betaling...");
             // Passing false lets the manager cancel a purchase on timeout. Refunds, reversals and
@@ -224,7 +222,7 @@ namespace VimNetWork
                 return;
             }
             // In øre, as in StartPayment. For example 50.00 becomes 5000.
-            GlobalVariable.Belob2Terminal = (int)(amount * (decimal)100.00);
+            GlobalVariable.Belob2Terminal = (int)(amount * 100);
             _parent.ClearOutput();
             _parent.SetStatus("Starter udbetaling...");
             _manager.BeginOperation(dontCancelOnTimeout: true);
@@ -268,7 +266,7 @@ namespace VimNetWork
                 _parent.SetStatus("Starter annullering..");
 
                 // In øre, as in StartPayment.
-                GlobalVariable.Belob2Terminal = (int)(amount * (decimal)100.00);
+                GlobalVariable.Belob2Terminal = (int)(amount * 100);
                 _manager.BeginOperation(dontCancelOnTimeout: true);
 
                 _refundPassword = password;  // cashier password
@@ -313,10 +311,10 @@ namespace VimNetWork
             }
 
             
-            var resetContextParmeters = CreateResetContextParameters();
+            var resetContextParameters = CreateResetContextParameters();
                 // The ResetContext callbacks below are empty, so a successful or failed reset
                 // produces no report.
-                _terminalApi.ResetContext(resetContextParmeters, this);
+                _terminalApi.ResetContext(resetContextParameters, this);
 
         }
         #endregion
@@ -390,7 +388,7 @@ namespace VimNetWork
 
             // Authorised amount in øre, for example 99.95 becomes 9995. This is compared with
             // Belob2Terminal in the report.
-            var beloc = (int)(authorizedAmount * 100);
+            var authorizedAmountInOre = (int)(authorizedAmount * 100);
             var cashbackAmount = result.CashbackAmount;
             var tipAmount = result.TipAmount;
             TransactionId ecrTransactionId = result.EcrTransactionId;
@@ -472,7 +470,7 @@ namespace VimNetWork
 
             //https://verifone.cloud/docs/online-payment/online-payment-docs-terminal/api-reference-online-payment/error-codes#payment-status-code-field-41
 
-            var errobj = GlobalVariable.GetErrorText(statusCode);
+            var errorText = GlobalVariable.GetErrorText(statusCode);
 
             // "ELMENIA" selects the first key layout. Any other value selects the second. The two use
             // different key names, for example TOTAL versus BELOB_MODTAGET.
@@ -480,12 +478,12 @@ namespace VimNetWork
             {
                 var generator = GlobalVariable.CreateGenerator();
                 generator.AddPair("-", "0;0;0;0\r\n");
-                generator.AddPair("TOTAL", beloc);
+                generator.AddPair("TOTAL", authorizedAmountInOre);
                 generator.AddPair("TOTAL_SENDT", GlobalVariable.Belob2Terminal);
                 generator.AddPair("STATUS", "0000");
                 generator.AddPair("STATUSKODE", statusCode);
-                generator.AddPair("STATUSTXTDK", errobj.TextDanish);
-                generator.AddPair("STATUSTXTEN", errobj.TextEnglish);
+                generator.AddPair("STATUSTXTDK", errorText.TextDanish);
+                generator.AddPair("STATUSTXTEN", errorText.TextEnglish);
 
                 // A reversal result is reported with fixed cancellation fields instead of card
                 // data.
@@ -539,12 +537,12 @@ namespace VimNetWork
             {
                 var generator = GlobalVariable.CreateGenerator();
                 generator.AddPair("TRANSAKTION", "OK");
-                generator.AddPair("BELOB_MODTAGET", beloc);
+                generator.AddPair("BELOB_MODTAGET", authorizedAmountInOre);
                 generator.AddPair("BELOB_SENDT", GlobalVariable.Belob2Terminal);
                 generator.AddPair("STATUS", "000");
                 generator.AddPair("STATUSKODE", statusCode);
-                generator.AddPair("STATUSTXTDK", errobj.TextDanish);
-                generator.AddPair("STATUSTXTEN", errobj.TextEnglish);
+                generator.AddPair("STATUSTXTDK", errorText.TextDanish);
+                generator.AddPair("STATUSTXTEN", errorText.TextEnglish);
 
                 if (GlobalVariable.ParmTransTemp == "CMD_ANNULLER")
                 {
@@ -596,10 +594,10 @@ namespace VimNetWork
             // Takes the first "STATUS:" followed by three digits in the receipt text. Without a
             // match the code is "---", which is also passed to GetErrorText.
             var regex = new Regex(@"STATUS:(\d\d\d)");
-            var matchs = regex.Match(receipt);
-            if (matchs.Success)
+            var match = regex.Match(receipt);
+            if (match.Success)
             {
-                return matchs.Groups[1].Value;
+                return match.Groups[1].Value;
             }
             return "---";
         }
@@ -690,7 +688,7 @@ namespace VimNetWork
 
             //https://verifone.cloud/docs/online-payment/online-payment-docs-terminal/api-reference-online-payment/error-codes#payment-status-code-field-41
 
-            var errobj = GlobalVariable.GetErrorText(statusCode);
+            var errorText = GlobalVariable.GetErrorText(statusCode);
 
             if (GlobalVariable.Configuration.kvitteringFormat == "ELMENIA")
             {
@@ -702,8 +700,8 @@ namespace VimNetWork
                 generator.AddPair("BELØB_SENDT", GlobalVariable.Belob2Terminal);               
                 generator.AddPair("STATUS", "999");
                 generator.AddPair("STATUSKODE", statusCode);
-                generator.AddPair("STATUSTXTDK", errobj.TextDanish);
-                generator.AddPair("STATUSTXTEN", errobj.TextEnglish);
+                generator.AddPair("STATUSTXTDK", errorText.TextDanish);
+                generator.AddPair("STATUSTXTEN", errorText.TextEnglish);
                 generator.AddPair("VALUTAKODE", "???");
                 generator.AddPair("TYPE", "");
                 generator.AddPair("ECRID", result.EcrId);
@@ -735,8 +733,8 @@ namespace VimNetWork
                 generator.AddPair("BELOB_SENDT", GlobalVariable.Belob2Terminal);
                 generator.AddPair("STATUS", "999");
                 generator.AddPair("STATUSKODE", statusCode);
-                generator.AddPair("STATUSTXTDK", errobj.TextDanish);
-                generator.AddPair("STATUSTXTEN", errobj.TextEnglish);
+                generator.AddPair("STATUSTXTDK", errorText.TextDanish);
+                generator.AddPair("STATUSTXTEN", errorText.TextEnglish);
                 generator.AddPair("VALUTAKODE", "???");
                 generator.AddPair("BETTYPE", "");
                 generator.AddPair("ECRID", result.EcrId);
@@ -806,7 +804,7 @@ namespace VimNetWork
             var maxLength = requestData.MaxLength;
 
             var displayOutput = requestData.DisplayOutput;
-            var deviceType2 = displayOutput.DeviceType;
+            var displayDeviceType = displayOutput.DeviceType;
             var content = displayOutput.Content;
             var format = content.Format;
             if (format == DisplayFormatType.Text)
