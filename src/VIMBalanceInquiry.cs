@@ -32,11 +32,9 @@ namespace VimNetWork
         {
             // The request carries only the ECR id from configuration; no amount or card data is
             // sent for a balance inquiry.
-            var balanceInquiryParameters = new BalanceInquiryParameters.Builder()
+            return new BalanceInquiryParameters.Builder()
                 .EcrId(GlobalVariable.Configuration.OBRAREL_EcrID)
                 .Build();
-
-            return balanceInquiryParameters;
         }
 
         // ***************************************************************************

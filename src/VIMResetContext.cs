@@ -15,11 +15,9 @@ namespace VimNetWork
 
         private Verifone.Vim.Api.Parameters.ResetContextParameters CreateResetContextParameters()
         {
-            var parameters = new Verifone.Vim.Api.Parameters.ResetContextParameters.Builder()
+            return new Verifone.Vim.Api.Parameters.ResetContextParameters.Builder()
                 .EcrId(GlobalVariable.Configuration.OBRAREL_EcrID)
                 .Build();
-
-            return parameters;
         }
 
         public void ResetContext()

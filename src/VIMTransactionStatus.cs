@@ -21,13 +21,11 @@ namespace VimNetWork
 
         private Verifone.Vim.Api.Parameters.TransactionStatusParameters CreateTransactionStatusParameters(Verifone.Vim.Api.Common.TransactionStatusType orgTransactionType, string orgTransactionServiceId)
         {
-            var parameters = new Verifone.Vim.Api.Parameters.TransactionStatusParameters.Builder()
+            return new Verifone.Vim.Api.Parameters.TransactionStatusParameters.Builder()
                 .EcrId(GlobalVariable.Configuration.OBRAREL_EcrID)
                 .ReferenceServiceId(orgTransactionServiceId)
                 .TransactionStatusType(orgTransactionType)
                 .Build();
-
-            return parameters;
         }
 
         public void TransactionStatus(string transactionId = null)
