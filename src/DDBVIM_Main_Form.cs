@@ -124,7 +124,6 @@ namespace VimNetWork
                 string MS_FILE = GlobalVariable.Configuration.To_pos_file_ms;
                 string PGMSTATUS_FILE = GlobalVariable.Configuration.To_pos_file_status;
                 string arkivfil = CMDTXT + " " + DateTime.Now.ToString("yyyy_MM_dd_HH_mm_ss_fff") + ".TXT";
-                System.Text.Encoding enc = System.Text.Encoding.GetEncoding(1252);
                 // Only outputs longer than 50 characters are archived, with the command text and a
                 // millisecond timestamp in the file name.
                 if ( text.Length > 50)
@@ -364,7 +363,7 @@ namespace VimNetWork
         {
             // The tray hid the window (Visible = false); a window state alone does not show it again.
             Show();
-            WindowState = WindowState = FormWindowState.Normal;
+            WindowState = FormWindowState.Normal;
             if (WindowState == FormWindowState.Normal)
             {
                 ShowInTaskbar = true;
