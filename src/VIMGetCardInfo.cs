@@ -80,11 +80,11 @@ namespace VimNetWork
 
         public void OnSuccess(CardInfoResult result)
         {
-            string SecureVoucherId = result.EcrId;
-            string EcrTransactionId = result.TerminalId;
+            string ecrId = result.EcrId;
+            string terminalId = result.TerminalId;
 
-            TransactionId EcrTransactionIdVoucher = result.EcrTransactionId;
-            TransactionId TerTransactionIdVoucher = result.TerminalTransactionId;
+            TransactionId ecrTransactionId = result.EcrTransactionId;
+            TransactionId terminalTransactionId = result.TerminalTransactionId;
 
             PaymentInstrumentData paymentInstrumentData = result.PaymentInstrumentData;
             // Only card instruments are reported; for other instrument types or null data no
@@ -140,7 +140,7 @@ namespace VimNetWork
                 var value = tok.Value;
                 var expiry = tok.Expiry;
                 var scheme = tok.SchemeId; //("in CASE of scheme scope tokens");
-                var enrlSt = tok.EnrolmentStatus;
+                var enrolmentStatus = tok.EnrolmentStatus;
             }
 
             foreach (TokenResponse token in result.TokenResponses)
@@ -169,8 +169,8 @@ namespace VimNetWork
             FailureErrorType failureReason = result.Error;
             string text = result.AdditionalReason;
 
-            TransactionId EcrTransactionIdVoucher = result.EcrTransactionId;
-            TransactionId TerTransactionIdVoucher = result.TerminalTransactionId;
+            TransactionId ecrTransactionId = result.EcrTransactionId;
+            TransactionId terminalTransactionId = result.TerminalTransactionId;
             // The error and reason are read but not passed on; the checkout only receives
             // KORTINFO_FEJL.
             _manager.FinishOperation("KORTINFO_FEJL", "");
