@@ -72,21 +72,21 @@ namespace VimNetWork
 
             // Write reconciliation totals
             // Results for all card brands
-            foreach (TransactionTotal posReconResult in result.TransactionTotals)
+            foreach (TransactionTotal transactionTotal in result.TransactionTotals)
             {
-                var instType = posReconResult.PaymentInstrumentType;
-                var hostId = posReconResult.HostReconciliationId;
-                var cardName = posReconResult.CardBrand;
-                var curren = posReconResult.PaymentCurrency;
+                var instType = transactionTotal.PaymentInstrumentType;
+                var hostId = transactionTotal.HostReconciliationId;
+                var cardName = transactionTotal.CardBrand;
+                var currency = transactionTotal.PaymentCurrency;
 
                 
                 // Write totals recon results
-                foreach (PaymentTotal totalAmount in posReconResult.PaymentTotals)
+                foreach (PaymentTotal paymentTotal in transactionTotal.PaymentTotals)
                 {
-                    TransactionTotalType paymentType = totalAmount.TransactionTotalType;
-                    int count = totalAmount.TransactionCount;
-                    decimal amounts = totalAmount.TransactionAmount;
-                    _parent.SetOutput(string.Format("{0}: {1} {2} {3} (transaktioner: {4})", cardName, paymentType, curren, amounts, count), "", "");
+                    TransactionTotalType paymentType = paymentTotal.TransactionTotalType;
+                    int count = paymentTotal.TransactionCount;
+                    decimal amount = paymentTotal.TransactionAmount;
+                    _parent.SetOutput(string.Format("{0}: {1} {2} {3} (transaktioner: {4})", cardName, paymentType, currency, amount, count), "", "");
                 }
             }
             // The totals go only to the form; the operation finishes with an empty result string.
