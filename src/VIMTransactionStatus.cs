@@ -60,7 +60,7 @@ namespace VimNetWork
         {
             var error = result.Error;
             var additionalReason = result.AdditionalReason;
-            var last = additionalReason.Split(' ').Last();
+            var namedTransactionId = additionalReason.Split(' ').Last();
 
             _manager.CurrentOperation.WriteOutput("Status kontrol fejl:  " + additionalReason);
 
@@ -71,7 +71,7 @@ namespace VimNetWork
                 return;
             }
             _retried = true;
-            TransactionStatus(last);
+            TransactionStatus(namedTransactionId);
         }
 
         public void OnTimeout(Verifone.Vim.Api.Common.TimeoutReason reason)
