@@ -246,20 +246,20 @@ namespace VimNetWork
         }
 
         //VIM Error Event
-        public void OnVimError(VimErrorEvent Event)
+        public void OnVimError(VimErrorEvent vimErrorEvent)
         {
-            parentForm.SetStatus("VIM fejlkode:  " + Event.ErrorMessage.ToString());
+            parentForm.SetStatus("VIM fejlkode:  " + vimErrorEvent.ErrorMessage.ToString());
             parentForm.RestoreProgramWindow();
 
             if (GlobalVariable.Configuration.Fejl_Status_Info == "J")
             {
                 var generator = GlobalVariable.CreateGenerator();
                 generator.AddPair("STATUS_VIM_FEJL", "VIM_Event");
-                generator.AddPair("FEJL_TYPE", Event.ToString());
-                generator.AddPair("EXEPTION", Event.Exception.ToString());
-                generator.AddPair("FEJL_BESKRIVELSE", Event.ErrorMessage.ToString());
+                generator.AddPair("FEJL_TYPE", vimErrorEvent.ToString());
+                generator.AddPair("EXEPTION", vimErrorEvent.Exception.ToString());
+                generator.AddPair("FEJL_BESKRIVELSE", vimErrorEvent.ErrorMessage.ToString());
                 generator.AddPair("TERMINAL_INFO", "");
-                parentForm.SetOutput("VIM fejlkode:  " + Event.ErrorMessage.ToString(), "VIM fejlkode:  " + Event.ErrorMessage.ToString(), generator.GetString());
+                parentForm.SetOutput("VIM fejlkode:  " + vimErrorEvent.ErrorMessage.ToString(), "VIM fejlkode:  " + vimErrorEvent.ErrorMessage.ToString(), generator.GetString());
             }
         }
     }
