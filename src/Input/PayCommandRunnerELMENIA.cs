@@ -209,9 +209,9 @@ namespace VIMNetWork.Input
             // repeated flag keeps its last value.
             for (int i = 0; i < items.Length - 1; i += 2)
             {
-                string index = items[i];
-                string data = items[i + 1];
-                result[index.ToLower()] = data;
+                string flag = items[i];
+                string value = items[i + 1];
+                result[flag.ToLower()] = value;
             }
             return result;
         }
